@@ -12,10 +12,7 @@ namespace BepInEx
     [AttributeUsage(AttributeTargets.Class)]
     public sealed class BepInPlugin : Attribute
     {
-        public BepInPlugin(string guid, string name, string version) { GUID = guid; Name = name; Version = version; }
-        public string GUID { get; }
-        public string Name { get; }
-        public string Version { get; }
+        public BepInPlugin(string guid, string name, string version) { }
     }
 }
 
@@ -89,7 +86,6 @@ namespace BepInEx.Logging
     {
         public ManualLogSource(string sourceName) => SourceName = sourceName;
         public string SourceName { get; }
-        public void LogInfo(object data) => Console.WriteLine($"[Info   :{SourceName}] {data}");
         public void LogWarning(object data) => Console.WriteLine($"[Warning:{SourceName}] {data}");
     }
 }

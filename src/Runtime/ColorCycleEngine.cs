@@ -29,10 +29,11 @@ internal sealed class ColorCycleEngine
             _index = NextIndex();
             _nextSwitch += NextInterval();
         }
-        if (!_settings.BreathEnabled) return Blend(now);
+        var color = Blend(now);
+        if (!_settings.BreathEnabled) return color;
         // The cosine starts the breath at its minimum and reaches the maximum half a period later.
         var swing = 0.5 - (0.5 * Math.Cos(2 * Math.PI * (now - _start) / _settings.BreathPeriodSeconds));
-        return Blend(now).MultiplyRgb((float)(_settings.BreathMinIntensity + ((_settings.BreathMaxIntensity - _settings.BreathMinIntensity) * swing)));
+        return color.MultiplyRgb((float)(_settings.BreathMinIntensity + ((_settings.BreathMaxIntensity - _settings.BreathMinIntensity) * swing)));
     }
 
     /// <summary>

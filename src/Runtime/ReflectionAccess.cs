@@ -14,6 +14,8 @@ internal static class ReflectionAccess
     // Keys are handed out once per live object and die with it; hash codes alone can collide.
     private static readonly ConditionalWeakTable<object, StrongBox<long>> Identities = new();
     private static long _nextIdentity;
+    // Looked up once it is found: scanning every loaded assembly for each tendril each frame is too slow.
+    private static Type? _rendererType;
 
     public static Type? FindLoadedType(string fullName)
         => AppDomain.CurrentDomain.GetAssemblies().Select(assembly => assembly.GetType(fullName, false)).FirstOrDefault(type => type is not null);
@@ -59,7 +61,7 @@ internal static class ReflectionAccess
 
     public static IEnumerable<object> FindRenderers(object tendril)
     {
-        var rendererType = FindLoadedType("UnityEngine.Renderer");
+        var rendererType = _rendererType ??= FindLoadedType("UnityEngine.Renderer");
         var getComponents = tendril.GetType().GetMethod("GetComponentsInChildren", [typeof(Type)]);
         if (rendererType is null || getComponents is null) return [];
         return getComponents.Invoke(tendril, [rendererType]) is IEnumerable renderers ? renderers.OfType<object>() : [];
