@@ -18,22 +18,22 @@ public sealed class Plugin : BasePlugin
 
     public override void Load()
     {
-        var d = new SettingsInput();
-        var enabled = Config.Bind("General", "Enabled", d.Enabled, "Tints Scout tendrils; false puts every original color back.");
-        var colors = Config.Bind("Colors", "Colors", d.ColorList, "Palette of #RRGGBB or #RRGGBBAA colors, separated by commas or semicolons.");
-        var order = Config.Bind("Colors", "ColorOrder", d.ColorOrder, "Fixed cycles the palette in order; Random picks another color at each switch.");
-        var intervalMode = Config.Bind("Colors", "IntervalMode", d.IntervalMode, "Fixed holds each color FixedIntervalSeconds; Random draws between the Random bounds.");
-        var fixedInterval = Config.Bind("Colors", "FixedIntervalSeconds", d.FixedIntervalSeconds, "Seconds each color is held in Fixed mode.");
-        var randomMin = Config.Bind("Colors", "RandomIntervalMinSeconds", d.RandomIntervalMinSeconds, "Shortest random interval in seconds.");
-        var randomMax = Config.Bind("Colors", "RandomIntervalMaxSeconds", d.RandomIntervalMaxSeconds, "Longest random interval in seconds.");
-        var gradient = Config.Bind("Gradient", "GradientEnabled", d.GradientEnabled, "Fades from one color to the next.");
-        var gradientDuration = Config.Bind("Gradient", "GradientDurationSeconds", d.GradientDurationSeconds, "Fade length in seconds; 0 switches at once.");
-        var breath = Config.Bind("Breath", "BreathEnabled", d.BreathEnabled, "Swings the intensity up and down.");
-        var breathPeriod = Config.Bind("Breath", "BreathPeriodSeconds", d.BreathPeriodSeconds, "Seconds for one breath.");
-        var breathMin = Config.Bind("Breath", "BreathMinIntensity", d.BreathMinIntensity, "Lowest breath intensity.");
-        var breathMax = Config.Bind("Breath", "BreathMaxIntensity", d.BreathMaxIntensity, "Highest breath intensity.");
-        var glow = Config.Bind("Glow", "GlowEnabled", d.GlowEnabled, "Makes the tendril renderers glow in the cycle's color.");
-        var glowIntensity = Config.Bind("Glow", "GlowIntensity", d.GlowIntensity, "Multiplier of the glow color; 0 turns the glow off.");
+        var defaults = new SettingsInput();
+        var enabled = Config.Bind("General", "Enabled", defaults.Enabled, "Tints Scout tendrils; false puts every original color back.");
+        var colors = Config.Bind("Colors", "Colors", defaults.ColorList, "Palette of #RRGGBB or #RRGGBBAA colors, separated by commas or semicolons.");
+        var order = Config.Bind("Colors", "ColorOrder", defaults.ColorOrder, "Fixed cycles the palette in order; Random picks another color at each switch.");
+        var intervalMode = Config.Bind("Colors", "IntervalMode", defaults.IntervalMode, "Fixed holds each color FixedIntervalSeconds; Random draws between the Random bounds.");
+        var fixedInterval = Config.Bind("Colors", "FixedIntervalSeconds", defaults.FixedIntervalSeconds, "Seconds each color is held in Fixed mode.");
+        var randomMin = Config.Bind("Colors", "RandomIntervalMinSeconds", defaults.RandomIntervalMinSeconds, "Shortest random interval in seconds.");
+        var randomMax = Config.Bind("Colors", "RandomIntervalMaxSeconds", defaults.RandomIntervalMaxSeconds, "Longest random interval in seconds.");
+        var gradient = Config.Bind("Gradient", "GradientEnabled", defaults.GradientEnabled, "Fades from one color to the next.");
+        var gradientDuration = Config.Bind("Gradient", "GradientDurationSeconds", defaults.GradientDurationSeconds, "Fade length in seconds; 0 switches at once.");
+        var breath = Config.Bind("Breath", "BreathEnabled", defaults.BreathEnabled, "Swings the intensity up and down.");
+        var breathPeriod = Config.Bind("Breath", "BreathPeriodSeconds", defaults.BreathPeriodSeconds, "Seconds for one breath.");
+        var breathMin = Config.Bind("Breath", "BreathMinIntensity", defaults.BreathMinIntensity, "Lowest breath intensity.");
+        var breathMax = Config.Bind("Breath", "BreathMaxIntensity", defaults.BreathMaxIntensity, "Highest breath intensity.");
+        var glow = Config.Bind("Glow", "GlowEnabled", defaults.GlowEnabled, "Makes the tendril renderers glow in the cycle's color.");
+        var glowIntensity = Config.Bind("Glow", "GlowIntensity", defaults.GlowIntensity, "Multiplier of the glow color; 0 turns the glow off.");
         // Each change makes a new settings object, which the effect takes as a restart of the cycle.
         void Reload() => _settings = CyberpunkSettings.Normalize(new SettingsInput
         {
